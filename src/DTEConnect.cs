@@ -34,7 +34,7 @@ namespace WebReports
 		{
 			tempFileName = System.IO.Path.GetTempFileName() ; 
 			rootPath = System.Reflection.Assembly.GetExecutingAssembly().Location ;
-			rootPath = rootPath.Substring(0, rootPath.LastIndexOf('\\')) ;			
+			rootPath = rootPath.Substring(0, rootPath.LastIndexOf(Path.DirectorySeparatorChar)) ;			
 		}
 		public const string COMMANDBARNAME = "WebReports" ;
 		private Window          windowToolWindow ;
@@ -331,7 +331,7 @@ namespace WebReports
 						{
 							Project selproject = applicationObject.SelectedItems.Item(1).Project ;
 							strDir = selproject.FullName ; 
-							strDir = strDir.Substring(0, strDir.LastIndexOf('\\')) ;
+							strDir = strDir.Substring(0, strDir.LastIndexOf(Path.DirectorySeparatorChar)) ;
 						}
 						openExplorer(strDir) ;
 					}
