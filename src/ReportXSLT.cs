@@ -22,6 +22,8 @@ namespace WebReports
 			string fileName = args[0] ;
 			try
 			{
+				// Mono fails on a stylesheet that is not well-formed: parse it first to get the XmlException.
+				new XmlDocument().Load(args[0]) ;
 				transform.Load(args[0]) ;
 				fileName = args[1] ;
 				transform.Transform(args[1], null, result) ;

@@ -30,7 +30,7 @@ namespace devenv
 		{
 			this.output = output ;
 			dte = new _DTE(output) ;
-			string folder = Path.GetDirectoryName(typeof(Host).Assembly.Location) ;
+			string folder = AppDomain.CurrentDomain.BaseDirectory ;
 			foreach (Type type in Assembly.LoadFrom(Path.Combine(folder, "WebReports.dll")).GetTypes())
 			{
 				ProgIdAttribute progId = (ProgIdAttribute) Attribute.GetCustomAttribute(type, typeof(ProgIdAttribute)) ;
