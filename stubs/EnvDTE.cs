@@ -401,7 +401,6 @@ namespace EnvDTE
 				if (Globals.get_VariablePersists(name))
 					text.Append(name + "=" + Globals.get_VariableValue(name) + "\n") ;
 			File.WriteAllText(FullName, text.ToString()) ;
-			FullName = String.Empty ;
 		}
 	}
 
