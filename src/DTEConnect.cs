@@ -110,11 +110,11 @@ namespace WebReports
 						if (registerCommandBar == true)
 							diffMenuBar = CommandHelper.AddCommandBar(applicationObject, COMMANDBARNAME) ;
 						
-						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, (object)1, missing);
+						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, (object)1, true);
 						popup.Caption = DIFFMENU ; 
 						filediffMenuBar = popup.CommandBar as CommandBar ; 
 						  
-						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, (object)2, missing);
+						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, (object)2, true);
 						popup.Caption = WEBTOOLSMENU ; 
 						webtoolsMenuBar = popup.CommandBar as CommandBar ; 
 						
