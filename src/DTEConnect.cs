@@ -110,13 +110,13 @@ namespace WebReports
 						if (registerCommandBar == true)
 							diffMenuBar = CommandHelper.AddCommandBar(applicationObject, COMMANDBARNAME) ;
 						
-						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, (object)1, true);
+						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, 1, true);
 						popup.Caption = DIFFMENU ; 
-						filediffMenuBar = popup.CommandBar as CommandBar ; 
+						filediffMenuBar = popup.CommandBar ; 
 						  
-						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, (object)2, true);
+						popup = (CommandBarPopup)toolsMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, 2, true);
 						popup.Caption = WEBTOOLSMENU ; 
-						webtoolsMenuBar = popup.CommandBar as CommandBar ; 
+						webtoolsMenuBar = popup.CommandBar ; 
 						
 						CommandBar itemMenuBar = ((_CommandBars)applicationObject.CommandBars)["Item"] ; 
 						CommandBar crossprojectitemMenuBar = ((_CommandBars)applicationObject.CommandBars)["Cross Project Multi Item"] ; 
@@ -432,7 +432,7 @@ namespace WebReports
 						
 						Window cmdWindow = applicationObject.Windows.Item(EnvDTE.Constants.vsWindowKindCommandWindow) ;	
 						CommandWindow cmdWnd = (CommandWindow) cmdWindow.Object ;
-						TextDocument textDoc = (TextDocument)cmdWnd.TextDocument;
+						TextDocument textDoc = cmdWnd.TextDocument;
 						string lastLine = textDoc.StartPoint.CreateEditPoint().GetText(textDoc.EndPoint) ;
 						lastLine = lastLine.Replace("\r","") ;
 						string[] lines = lastLine.Split('\n') ;
