@@ -546,7 +546,7 @@ namespace WebReports
 			return fname ; 
 		}
 		
-		private void BrowserBeforeNavigate2(object ob1, ref object URL, ref object Flags, ref object Name, ref object da, ref object Head, ref bool Cancel) 
+		private void BrowserBeforeNavigate2(object pDisp, ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers, ref bool Cancel) 
 		{
 			if (URL != null)
 			{
